@@ -14,7 +14,7 @@ namespace Tallenix.Libraries.CSharp.RabbitMQ.Abstractions.Models
 
 		public string RoutingKey { get; set; } = null!;
 
-		public int ConsumerConcurrency { get; set; }
+		public int ConsumerConcurrency { get; set; } = 1;
 
 		public TimeSpan? MessageExpiration { get; set; }
 		public TimeSpan RecoveryInterval { get; set; }

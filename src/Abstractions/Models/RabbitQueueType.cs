@@ -1,0 +1,8 @@
+namespace Tallenix.Libraries.CSharp.RabbitMQ.Abstractions.Models
+{
+	public enum RabbitQueueType
+	{
+		Classic,
+		Quorum
+	}
+}
