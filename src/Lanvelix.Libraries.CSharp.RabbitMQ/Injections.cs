@@ -89,7 +89,7 @@ public static class Injections
     {
         var parameters = new RabbitHealthCheckParameters(connectionString, policy)
         {
-            Timeout = timeout ?? default
+            Timeout = timeout
         };
 
         return AddTallenixRabbitMQHealthCheck(builder, parameters, name, failureStatus, tags);
@@ -119,7 +119,7 @@ public static class Injections
     {
         var parameters = new RabbitHealthCheckParameters(connectionSettings.ConnectionString, policy)
         {
-            Timeout = timeout ?? default
+            Timeout = timeout
         };
 
         return AddTallenixRabbitMQHealthCheck(builder, parameters, name, failureStatus, tags);
