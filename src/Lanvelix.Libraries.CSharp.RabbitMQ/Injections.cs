@@ -33,7 +33,9 @@ public static class Injections
         => services.AddTallenixRabbitMQ(name, s =>
         {
             s.ConnectionString = settings.ConnectionString;
+            s.VirtualHost = settings.VirtualHost;
             s.Prefix = settings.Prefix;
+            s.Delimiter = settings.Delimiter;
             s.RoutingKey = settings.RoutingKey;
             s.ConsumerConcurrency = settings.ConsumerConcurrency;
             s.MessageExpiration = settings.MessageExpiration;
