@@ -15,10 +15,7 @@ public class MessagingTests
     public async Task Registered_library_declares_publishes_and_consumes()
     {
         using var provider = Broker.Provider();
-        var initializer = provider.GetRequiredService<IRabbitInitializer>();
-        var exchangeName = new RabbitExchangeName(Broker.Name("exchange"));
-        var exchange = initializer.Initialize(exchangeName, allowDelay: false);
-        var queue = initializer.InitializeAndBindWith(new RabbitQueueName(Broker.Name("quorum")), exchangeName, RabbitQueueType.Quorum);
+        var (exchange, queue) = Declare(provider.GetRequiredService<IRabbitInitializer>(), "quorum", RabbitQueueType.Quorum);
         var received = new ConcurrentQueue<Fruit>();
         queue.Consume<Fruit>(fruit =>
         {
@@ -94,8 +91,9 @@ public class MessagingTests
     {
         using var provider = Broker.Provider();
         var context = provider.GetRequiredService<IRabbitContext>();
-        Declare(provider.GetRequiredService<IRabbitInitializer>(), "channel");
-        Declare(provider.GetRequiredService<IRabbitInitializer>(), "service");
+        var initializer = provider.GetRequiredService<IRabbitInitializer>();
+        Declare(initializer, "channel");
+        Declare(initializer, "service");
         var received = new ConcurrentQueue<Fruit>();
         var channel = context.CreateChannel(new RabbitExchangeName(Broker.Name("channel")), new RabbitQueueName(Broker.Name("channel")));
         channel.Consume<Fruit>(fruit =>
@@ -143,11 +141,11 @@ public class MessagingTests
         Assert.False(result.IsCantBeProcessed);
     }
 
-    private static (IRabbitExchange, IRabbitQueue) Declare(IRabbitInitializer initializer, string name)
+    private static (IRabbitExchange, IRabbitQueue) Declare(IRabbitInitializer initializer, string name, RabbitQueueType type = RabbitQueueType.Classic)
     {
         var exchangeName = new RabbitExchangeName(Broker.Name(name));
         var exchange = initializer.Initialize(exchangeName, allowDelay: false);
-        return (exchange, initializer.InitializeAndBindWith(new RabbitQueueName(Broker.Name(name)), exchangeName, RabbitQueueType.Classic));
+        return (exchange, initializer.InitializeAndBindWith(new RabbitQueueName(Broker.Name(name)), exchangeName, type));
     }
 
     private sealed class Reporter(ConcurrentQueue<(string, Exception)> reports) : IBugReporter
