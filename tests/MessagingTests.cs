@@ -68,6 +68,7 @@ public class MessagingTests
             return Task.FromResult(RabbitMessageProcessingResult.Processed);
         });
 
+        results.Publish(Encoding.UTF8.GetBytes("not json"));
         foreach (var name in new[] { "ack", "requeue", "drop", "throw" })
             results.Publish(new Fruit(name, 1));
         bools.Publish(new Fruit("bool", 1));
@@ -77,9 +78,9 @@ public class MessagingTests
         provider.GetRequiredService<IRabbitContext>().Dispose();
 
         Assert.Equal(["ack", "bool", "bool", "drop", "requeue", "requeue", "scoped", "throw"], deliveries.Order());
-        var (message, exception) = Assert.Single(reports);
-        Assert.Same(failure, exception);
-        Assert.Contains(resultsQueue.Name, message);
+        Assert.Equal(2, reports.Count);
+        Assert.Contains(reports, report => report.Exception is Newtonsoft.Json.JsonException);
+        Assert.Contains(reports, report => report.Exception == failure && report.Message.Contains(resultsQueue.Name));
         Assert.NotSame(provider.GetRequiredService<IRabbitMessagesConverter>(), scopedConverter);
         using var context = provider.GetRequiredService<IRabbitContextFactory>().Create(new RabbitConnectionSettings { ConnectionString = Broker.ConnectionString });
         using var model = context.GetConnection().CreateModel();
@@ -117,12 +118,12 @@ public class MessagingTests
         using var provider = Broker.Provider();
         var (exchange, queue) = Declare(provider.GetRequiredService<IRabbitInitializer>(), "publish");
 
-        exchange.Publish(new Fruit("kiwi", 1), delay: TimeSpan.FromSeconds(2), expiration: TimeSpan.FromSeconds(30));
+        exchange.Publish(new Fruit("kiwi", 1), delay: TimeSpan.FromSeconds(2), expiration: TimeSpan.FromMilliseconds(30_000.5));
         exchange.Publish(Encoding.UTF8.GetBytes("raw"));
 
         var model = exchange.GetModel();
         var typed = model.BasicGet(queue.Name, autoAck: true);
-        Assert.Equal(2000d, typed.BasicProperties.Headers["x-delay"]);
+        Assert.Equal(2000L, typed.BasicProperties.Headers["x-delay"]);
         Assert.Equal("30000", typed.BasicProperties.Expiration);
         Assert.Equal(new Fruit("kiwi", 1), provider.GetRequiredService<IRabbitMessagesConverter>().Deserialize<Fruit>(typed.Body.ToArray()));
         var raw = model.BasicGet(queue.Name, autoAck: true);

@@ -101,7 +101,7 @@ internal sealed class RabbitExchange : IRabbitExchange
 
         expiration ??= _connectionSettings.MessageExpiration;
         if (expiration.HasValue)
-            properties.Expiration = $"{expiration.Value.TotalMilliseconds}";
+            properties.Expiration = $"{(long)expiration.Value.TotalMilliseconds}";
 
         properties.Headers = PrepareHeaders(delay);
 
@@ -114,7 +114,7 @@ internal sealed class RabbitExchange : IRabbitExchange
 
         if (delay.HasValue)
         {
-            output.Add("x-delay", delay.Value.TotalMilliseconds);
+            output.Add("x-delay", (long)delay.Value.TotalMilliseconds);
         }
 
         return output;

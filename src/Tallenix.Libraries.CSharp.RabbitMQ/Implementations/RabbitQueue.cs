@@ -84,12 +84,12 @@ namespace Tallenix.Libraries.CSharp.RabbitMQ.Implementations
 
 			consumer.Received += async (_, message) =>
 			{
-                object data = _converter.Deserialize(message.Body.ToArray(), type);
-
                 RabbitMessageProcessingResult result = RabbitMessageProcessingResult.CantBeProcessed;
 
 				try
 				{
+					object data = _converter.Deserialize(message.Body.ToArray(), type);
+
 					result = await action.Invoke(data);
 				}
 				catch (Exception ex)
