@@ -69,7 +69,7 @@ namespace Tallenix.Libraries.CSharp.RabbitMQ.Implementations
 				}
 				else
 				{
-                    Dictionary<string, object>? arguments = PreareQueueArguments(type);
+                    Dictionary<string, object>? arguments = PrepareQueueArguments(type);
 
                     channel.QueueDeclare(_queueName, true, false, false, arguments);
 				}
@@ -165,7 +165,7 @@ namespace Tallenix.Libraries.CSharp.RabbitMQ.Implementations
 			return settings.Prefix + settings.Delimiter + queueName.Value;
 		}
 
-		private static Dictionary<string, object>? PreareQueueArguments(RabbitQueueType type)
+		private static Dictionary<string, object>? PrepareQueueArguments(RabbitQueueType type)
 		{
 			if (RabbitQueueType.Classic == type)
 			{
