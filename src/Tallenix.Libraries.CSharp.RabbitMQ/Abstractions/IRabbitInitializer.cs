@@ -10,11 +10,11 @@ namespace Tallenix.Libraries.CSharp.RabbitMQ.Abstractions
 
 		IRabbitQueue InitializeAndBindWith(RabbitQueueName queue, RabbitExchangeName exchange, RabbitQueueType type, bool isPassive = false)
 		{
-			IRabbitQueue _queue = Initialize(queue, type, isPassive);
+			IRabbitQueue result = Initialize(queue, type, isPassive);
 
-			_queue.BindWith(exchange);
+			result.BindWith(exchange);
 
-			return _queue;
+			return result;
 		}
 	}
 }
